@@ -11,25 +11,25 @@ internal unsafe class Module
 {
     [DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern uint fread(void* p0, uint p1, uint p2, _iobuf* p3);
+    public static extern uint fread(void* buffer, uint size, uint count, _iobuf* stream);
     [DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int fseek(_iobuf* p0, int p1, int p2);
+    public static extern int fseek(_iobuf* stream, int offset, int origin);
     [DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void free(void* p0);
+    public static extern void free(void* memory);
     [DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern uint fwrite(void* p0, uint p1, uint p2, _iobuf* p3);
+    public static extern uint fwrite(void* buffer, uint size, uint count, _iobuf* stream);
     [DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern int fclose(_iobuf* p0);
+    public static extern int fclose(_iobuf* stream);
     [DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern void* malloc(uint p0);
+    public static extern void* malloc(uint size);
     [DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true)]
     [SuppressUnmanagedCodeSecurity]
-    public static extern _iobuf* fopen(sbyte* p0, sbyte* p1);
+    public static extern _iobuf* fopen(sbyte* path, sbyte* mode);
     [DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl, ExactSpelling = true)]
     [SuppressUnmanagedCodeSecurity]
     public static extern uint _mainCRTStartup();
