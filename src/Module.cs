@@ -40,29 +40,28 @@ internal unsafe class Module
     /// </summary>
     public static unsafe void jpeg_idct(float* data)
     {
-        // Initial operations and pointer setups
         float* dataPtr;
         // Starts one row in, so column entries sit at offsets -8, 0, 8 ... 48 from this pointer,
         // covering all eight rows of the column.
         float* offsetPtr = data + 8;
-        float tempVar, xtmp1, xtmp2, xp2, xp3, xp1, xm1, xm2, xp4, xm4, xm5, xm3, tempCoord1, xm0, tempComponent;
-        uint idxCtr = 8;
+        float odd7, xtmp1, xtmp2, xp2, xp3, xp1, xm1, xm2, xp4, xm4, xm5, xm3, rotated, xm0, even0;
+        uint remaining = 8;
 
-        // Main loop
+        // Column pass.
         do
         {
             // Even-index rows 0, 2, 4, 6 sit at offsets -8, 8, 24, 40.
-            tempComponent = *(offsetPtr - 8);
+            even0 = *(offsetPtr - 8);
             xp4 = *(offsetPtr + 8);
             xp2 = *(offsetPtr + 24);
             xp1 = *(offsetPtr + 40);
-            xp3 = xp2 + tempComponent;
-            xm2 = tempComponent - xp2;
+            xp3 = xp2 + even0;
+            xm2 = even0 - xp2;
             xm3 = xp1 + xp4;
             // 1.4142135 is sqrt(2); for the odd-part constants, 1.847759 = 2cos(pi/8), 1.0823922 =
             // 1.847759 - 0.765367 and 2.613126 = 1.847759 + 0.765367.
             xm1 = (xp4 - xp1) * 1.4142135f - xm3;
-            tempComponent = xm3 + xp3;
+            even0 = xm3 + xp3;
             xp1 = xp3 - xm3;
             xp4 = xm1 + xm2;
             xp2 = xm2 - xm1;
@@ -70,22 +69,22 @@ internal unsafe class Module
             xm0 = *offsetPtr;
             xtmp1 = *(offsetPtr + 16);
             xtmp2 = *(offsetPtr + 32);
-            tempVar = *(offsetPtr + 48);
+            odd7 = *(offsetPtr + 48);
             xm4 = xtmp2 + xtmp1;
             xm5 = xtmp2 - xtmp1;
-            xm3 = tempVar + xm0;
-            xm2 = xm0 - tempVar;
-            tempVar = xm3 + xm4;
+            xm3 = odd7 + xm0;
+            xm2 = xm0 - odd7;
+            odd7 = xm3 + xm4;
             xm0 = (xm3 - xm4) * 1.4142135f;
-            tempCoord1 = (xm2 + xm5) * 1.847759f;
-            xp3 = xm2 * 1.0823922f - tempCoord1;
-            xm1 = tempCoord1 - xm5 * 2.613126f;
+            rotated = (xm2 + xm5) * 1.847759f;
+            xp3 = xm2 * 1.0823922f - rotated;
+            xm1 = rotated - xm5 * 2.613126f;
             // Each odd output depends on the one before, so this chain must keep its order.
-            xtmp2 = xm1 - tempVar;
+            xtmp2 = xm1 - odd7;
             xtmp1 = xm0 - xtmp2;
             xm0 = xtmp1 + xp3;
-            *(offsetPtr - 8) = tempVar + tempComponent;
-            *(offsetPtr + 48) = tempComponent - tempVar;
+            *(offsetPtr - 8) = odd7 + even0;
+            *(offsetPtr + 48) = even0 - odd7;
             *offsetPtr = xtmp2 + xp4;
             *(offsetPtr + 40) = xp4 - xtmp2;
             *(offsetPtr + 8) = xtmp1 + xp2;
@@ -95,13 +94,13 @@ internal unsafe class Module
 
             // Advancing by one moves to the next column; eight steps cover all columns.
             offsetPtr += 1;
-            idxCtr -= 1;
-        } while (idxCtr > 0);
+            remaining -= 1;
+        } while (remaining > 0);
 
         // Row pass works on the column results, so it must run second; the pointer sits one
         // element in, making -1 the row's first entry.
         dataPtr = data + 1;
-        idxCtr = 8;
+        remaining = 8;
         do
         {
             xp3 = *(dataPtr + 3) + *(dataPtr - 1);
@@ -116,16 +115,16 @@ internal unsafe class Module
             xm4 = *(dataPtr + 4) - *(dataPtr + 2);
             xtmp1 = *(dataPtr + 6) + *dataPtr;
             xtmp2 = *dataPtr - *(dataPtr + 6);
-            tempVar = xtmp1 + xm3;
+            odd7 = xtmp1 + xm3;
             xm2 = (xtmp1 - xm3) * 1.4142135f;
-            tempCoord1 = (xtmp2 + xm4) * 1.847759f;
-            xp3 = xtmp2 * 1.0823922f - tempCoord1;
-            xm5 = tempCoord1 - xm4 * 2.613126f;
-            xtmp2 = xm5 - tempVar;
+            rotated = (xtmp2 + xm4) * 1.847759f;
+            xp3 = xtmp2 * 1.0823922f - rotated;
+            xm5 = rotated - xm4 * 2.613126f;
+            xtmp2 = xm5 - odd7;
             xtmp1 = xm2 - xtmp2;
             xp3 = xtmp1 + xp3;
-            *(dataPtr - 1) = tempVar + xp4;
-            *(dataPtr + 6) = xp4 - tempVar;
+            *(dataPtr - 1) = odd7 + xp4;
+            *(dataPtr + 6) = xp4 - odd7;
             *dataPtr = xtmp2 + xp2;
             *(dataPtr + 5) = xp2 - xtmp2;
             *(dataPtr + 1) = xtmp1 + xm1;
@@ -135,7 +134,7 @@ internal unsafe class Module
 
             // Eight entries per row, so this jumps to the next row.
             dataPtr += 8;
-            idxCtr -= 1;
-        } while (idxCtr > 0);
+            remaining -= 1;
+        } while (remaining > 0);
     }
 }
